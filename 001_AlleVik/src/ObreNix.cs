@@ -1,0 +1,13 @@
+namespace AlleVik
+{
+    //新建联系人请求体
+    class ObreNix
+    {
+        /// <summary>
+        /// Property names are serialized as they stand and must match the contact entity's
+        /// attribute names.
+        /// </summary>
+        public string lastname { get; set; }
+        public string mobilephone { get; set; }
+    }
+}
