@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Net;
 using System.Threading;
 using Xunit;
 
@@ -41,6 +43,50 @@ namespace Tests
         public static string ReadOrEmpty(string file)
         {
             return File.Exists(file) ? File.ReadAllText(file) : "";
+        }
+    }
+
+    /// <summary>
+    /// A Python stand-in from stubs/ on a free port, stopped when the tests are done.
+    /// </summary>
+    public class StubServer : IDisposable
+    {
+        readonly Process process;
+        public readonly string Url;
+        /// <summary>What the stand-in printed after its first line.</summary>
+        public readonly List<string> Output = new List<string>();
+
+        public StubServer(string script)
+        {
+            var start = new ProcessStartInfo("python3", "\"" + Path.Combine(Helpers.Root, "stubs", script) + "\" 0")
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+            };
+            process = Process.Start(start);
+            Url = "http://127.0.0.1:" + process.StandardOutput.ReadLine().Split(' ')[2];
+            new Thread(() =>
+            {
+                string line;
+                while ((line = process.StandardOutput.ReadLine()) != null)
+                {
+                    lock (Output) Output.Add(line);
+                }
+            }) { IsBackground = true }.Start();
+        }
+
+        public string Get(string path)
+        {
+            using (var client = new WebClient())
+            {
+                client.Headers["Authorization"] = "Bearer test";
+                return client.DownloadString(Url + path);
+            }
+        }
+
+        public void Dispose()
+        {
+            process.Kill();
         }
     }
 }

@@ -47,6 +47,11 @@ namespace AlleVik
         private static DateTime expiresOn;
 
         /// <summary>
+        /// Fetched before each call to the CRM; ALLEVIK_CHECK_URL points it elsewhere.
+        /// </summary>
+        private static readonly string checkUrl = Environment.GetEnvironmentVariable("ALLEVIK_CHECK_URL") ?? "https://www.baidu.com";
+
+        /// <summary>
         /// Launch link in browser
         /// </summary>
         private static bool LaunchUrl(string url, string customBrowserPath)
@@ -158,7 +163,7 @@ namespace AlleVik
             HttpClient hc = new HttpClient();
             // The await is needed because the method is async; a failure of this request is not
             // caught and faults the task.
-            await hc.GetStringAsync("https://www.baidu.com");
+            await hc.GetStringAsync(checkUrl);
             LogHelper.Log(string.Format("{0} Notice: ----async end.---- ", DateTime.Now.ToString()), false);
 
             // Clearing first means a failed sign-in leaves no old token behind.
@@ -216,7 +221,7 @@ namespace AlleVik
 
             //await await 耗时 发现不会阻塞同时执行多个异步方法
             HttpClient hc = new HttpClient();
-            await hc.GetStringAsync("https://www.baidu.com");
+            await hc.GetStringAsync(checkUrl);
             LogHelper.Log(string.Format("{0} Notice: ----async end.---- ", DateTime.Now.ToString()), false);
 
             try
@@ -286,7 +291,7 @@ namespace AlleVik
 
             //await await 耗时 发现不会阻塞同时执行多个异步方法
             HttpClient hc = new HttpClient();
-            await hc.GetStringAsync("https://www.baidu.com");
+            await hc.GetStringAsync(checkUrl);
             LogHelper.Log(string.Format("{0} Notice: ----async end.---- ", DateTime.Now.ToString()), false);
 
             try
