@@ -10,13 +10,11 @@ namespace Tests
     public class CrmFixture : IDisposable
     {
         public readonly StubServer Crm = new StubServer("crm.py");
-        public readonly string BrowserLog = Path.Combine(Helpers.NewFolder(), "browser.log");
         public readonly AlleVik.AlleVik Module;
 
         public CrmFixture()
         {
             Environment.SetEnvironmentVariable("ALLEVIK_CHECK_URL", Crm.Url + "/");
-            Environment.SetEnvironmentVariable("BROWSER_LOG", BrowserLog);
             Module = new AlleVik.AlleVik();
         }
 
@@ -31,11 +29,13 @@ namespace Tests
         readonly CrmFixture crm;
         readonly AlleVik.AlleVik module;
         readonly string browser = Path.Combine(Helpers.Root, "stubs", "browser");
+        readonly string browserLog = Path.Combine(Helpers.NewFolder(), "browser.log");
 
         public AlleVikTests(CrmFixture fixture)
         {
             crm = fixture;
             module = fixture.Module;
+            Environment.SetEnvironmentVariable("BROWSER_LOG", browserLog);
         }
 
         JObject ContactByMobile(string mobile)
@@ -45,7 +45,7 @@ namespace Tests
 
         string[] Opened()
         {
-            return Helpers.ReadOrEmpty(crm.BrowserLog).Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
+            return Helpers.ReadOrEmpty(browserLog).Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
         }
 
         [Fact]

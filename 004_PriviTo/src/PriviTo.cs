@@ -20,6 +20,9 @@ namespace PriviTo
 
 		private static AuthJson authInfo = new AuthJson();
 
+		// Login host, https://login.salesforce.com or https://test.salesforce.com; PRIVITO_LOGIN_URL sets it.
+		private static readonly string loginHost = Environment.GetEnvironmentVariable("PRIVITO_LOGIN_URL") ?? "https://login.salesforce.com";
+
 		private static bool LaunchUrl(string url, string customBrowserPath)
 		{
 			if (string.IsNullOrEmpty(url))
@@ -102,7 +105,7 @@ namespace PriviTo
 				//方法：POST
 				//地址：http://login.salesforce.com/services/oauth2/token 或 https://test.salesforce.com/services/oauth2/token
 				//数据格式：grant_type=refresh_token&client_id= REPLACE_WITH_client_id &client_secret= REPLACE_WITH_client_secret&refresh_token= REPLACE_WITH_refresh_token
-				var authUrl = "https://login.salesforce.com/services/oauth2/token";
+				var authUrl = loginHost + "/services/oauth2/token";
 				var parameter = string.Format("grant_type=refresh_token&client_id={0}&client_secret={1}&refresh_token={2}", clientId, clientSecret, authInfo.refresh_token);
 				LogHelper.Log(string.Format("{0} refreshToken requested. ", DateTime.Now.ToString()), false);
 
@@ -228,7 +231,7 @@ namespace PriviTo
 				}
 				DESKey = clientSecret.Substring(0, 8);
 
-				var loginUrl = "https://login.salesforce.com/services/oauth2/authorize";
+				var loginUrl = loginHost + "/services/oauth2/authorize";
 				var url = string.Format("{0}?response_type=code&client_id={1}&redirect_uri={2}", loginUrl, clientId, redirectUri);
 
 				LogHelper.Log(string.Format("{0} Getcode success.", DateTime.Now.ToString()), false);
@@ -288,7 +291,7 @@ namespace PriviTo
 			}
 
 			var ret = "";
-			var url = "https://login.salesforce.com/services/oauth2/token";
+			var url = loginHost + "/services/oauth2/token";
 			try
 			{
 				//post请求获取access_token...
