@@ -8,6 +8,8 @@ namespace WelraTor {
     [System.Diagnostics.DebuggerNonUserCodeAttribute()]
     internal sealed partial class Globals
     {
+        private static ThisAddIn _ThisAddIn;
+
         private static Factory _factory;
         
         private Globals()
@@ -81,6 +83,15 @@ namespace WelraTor {
         }
     }
     
+    [System.Diagnostics.DebuggerNonUserCodeAttribute()]
+    internal sealed class ThisRibbonCollection : Microsoft.Office.Tools.Ribbon.RibbonCollectionBase
+    {
+        internal ThisRibbonCollection(Microsoft.Office.Tools.Ribbon.RibbonFactory factory) :
+                base(factory)
+        {
+        }
+    }
+
     [System.Diagnostics.DebuggerNonUserCodeAttribute()]
     internal sealed class ThisFormRegionCollection : Microsoft.Office.Tools.Outlook.FormRegionCollectionBase
     {

@@ -9,6 +9,8 @@ namespace WelraTor
 {
     public partial class ThisAddIn
     {
+        private HttpListener _listener;
+
         private void StartListening()
         {
             try
