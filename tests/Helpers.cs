@@ -56,9 +56,9 @@ namespace Tests
         /// <summary>What the stand-in printed after its first line.</summary>
         public readonly List<string> Output = new List<string>();
 
-        public StubServer(string script)
+        public StubServer(string script, string port = "0")
         {
-            var start = new ProcessStartInfo("python3", "\"" + Path.Combine(Helpers.Root, "stubs", script) + "\" 0")
+            var start = new ProcessStartInfo("python3", "\"" + Path.Combine(Helpers.Root, "stubs", script) + "\" " + port)
             {
                 UseShellExecute = false,
                 RedirectStandardOutput = true,
@@ -82,6 +82,11 @@ namespace Tests
                 client.Headers["Authorization"] = "Bearer test";
                 return client.DownloadString(Url + path);
             }
+        }
+
+        public string[] Lines()
+        {
+            lock (Output) return Output.ToArray();
         }
 
         public void Dispose()
