@@ -28,24 +28,17 @@ namespace Tests
     {
         readonly CrmFixture crm;
         readonly AlleVik.AlleVik module;
-        readonly string browser = Path.Combine(Helpers.Root, "stubs", "browser");
-        readonly string browserLog = Path.Combine(Helpers.NewFolder(), "browser.log");
+        readonly Browser browser = new Browser();
 
         public AlleVikTests(CrmFixture fixture)
         {
             crm = fixture;
             module = fixture.Module;
-            Environment.SetEnvironmentVariable("BROWSER_LOG", browserLog);
         }
 
         JObject ContactByMobile(string mobile)
         {
             return JObject.Parse(crm.Crm.Get("/api/data/v8.2/contacts"))["value"].Cast<JObject>().SingleOrDefault(c => (string)c["mobilephone"] == mobile);
-        }
-
-        string[] Opened()
-        {
-            return Helpers.ReadOrEmpty(browserLog).Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
         }
 
         [Fact]
@@ -66,30 +59,29 @@ namespace Tests
         public async Task ShowContact_CreatesFindsAndOpensTheContactPage()
         {
             await module.AccessToken(new object[] { crm.Crm.Url, "app-1" });
-            int before = Opened().Length;
 
-            Assert.Equal("", await module.ShowContact(new object[] { "+15550101234", 7, 1, browser }));
-            Assert.True(Helpers.WaitFor(() => Opened().Length == before + 1));
+            Assert.Equal("", await module.ShowContact(new object[] { "+15550101234", 7, 1, browser.Path }));
+            Assert.True(Helpers.WaitFor(() => browser.Opened().Length == 1));
             string id = (string)ContactByMobile("0101234")["contactid"];
-            Assert.Equal(crm.Crm.Url + "/main.aspx?navbar=off&cmdbar=false&pagetype=entityrecord&etn=contact&id=" + id, Opened().Last());
+            Assert.Equal(crm.Crm.Url + "/main.aspx?navbar=off&cmdbar=false&pagetype=entityrecord&etn=contact&id=" + id, browser.Opened().Last());
 
-            await module.ShowContact(new object[] { "0044155501012340101234", 7, 0, browser });
-            Assert.True(Helpers.WaitFor(() => Opened().Length == before + 2));
-            Assert.EndsWith("&id=" + id, Opened().Last());
+            await module.ShowContact(new object[] { "0044155501012340101234", 7, 0, browser.Path });
+            Assert.True(Helpers.WaitFor(() => browser.Opened().Length == 2));
+            Assert.EndsWith("&id=" + id, browser.Opened().Last());
 
-            await module.ShowContact(new object[] { "+15559999999", 7, 0, browser });
+            await module.ShowContact(new object[] { "+15559999999", 7, 0, browser.Path });
             Assert.Null(ContactByMobile("9999999"));
 
             await module.ClearToken();
-            Assert.Equal("401", await module.ShowContact(new object[] { "+15550101234", 7, 1, browser }));
-            Assert.Equal(before + 2, Opened().Length);
+            Assert.Equal("401", await module.ShowContact(new object[] { "+15550101234", 7, 1, browser.Path }));
+            Assert.Equal(2, browser.Opened().Length);
         }
 
         [Fact]
         public async Task StoreCallInformation_PrependsTheCallLineToTheDescription()
         {
             await module.AccessToken(new object[] { crm.Crm.Url, "app-1" });
-            await module.ShowContact(new object[] { "+15550107777", 7, 1, browser });
+            await module.ShowContact(new object[] { "+15550107777", 7, 1, browser.Path });
             object[] call = { "+15550107777", 7, "Inbound", "Answered", "2026-01-05 09:30:00", "2026-01-05 09:31:01" };
             await module.StoreCallInformation(call);
             await module.StoreCallInformation(call);

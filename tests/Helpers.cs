@@ -47,6 +47,26 @@ namespace Tests
     }
 
     /// <summary>
+    /// The browser stand-in, recording into a log of its own for each test.
+    /// </summary>
+    public class Browser
+    {
+        public readonly string Path = System.IO.Path.Combine(Helpers.Root, "stubs", "browser");
+        readonly string log = System.IO.Path.Combine(Helpers.NewFolder(), "browser.log");
+
+        public Browser()
+        {
+            Environment.SetEnvironmentVariable("BROWSER_LOG", log);
+        }
+
+        /// <summary>The URLs opened so far.</summary>
+        public string[] Opened()
+        {
+            return Helpers.ReadOrEmpty(log).Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
+        }
+    }
+
+    /// <summary>
     /// A Python stand-in from stubs/ on a free port, stopped when the tests are done.
     /// </summary>
     public class StubServer : IDisposable

@@ -29,28 +29,21 @@ namespace Tests
         const string Redirect = "http://localhost/callback";
         readonly SalesforceFixture salesforce;
         readonly PriviTo.PriviTo module;
-        readonly string browser = Path.Combine(Helpers.Root, "stubs", "browser");
-        readonly string browserLog = Path.Combine(Helpers.NewFolder(), "browser.log");
+        readonly Browser browser = new Browser();
 
         public PriviToTests(SalesforceFixture fixture)
         {
             salesforce = fixture;
             module = fixture.Module;
-            Environment.SetEnvironmentVariable("BROWSER_LOG", browserLog);
-        }
-
-        string[] Opened()
-        {
-            return Helpers.ReadOrEmpty(browserLog).Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
         }
 
         /// <summary>Opens the authorize page as the user's browser would and returns the code it hands out.</summary>
         async Task<string> GetCode()
         {
-            int before = Opened().Length;
-            Assert.Equal(true, await module.GetCode(new object[] { browser, "client-1", "secret-123", Redirect }));
-            Assert.True(Helpers.WaitFor(() => Opened().Length == before + 1));
-            var request = (HttpWebRequest)WebRequest.Create(Opened().Last());
+            int before = browser.Opened().Length;
+            Assert.Equal(true, await module.GetCode(new object[] { browser.Path, "client-1", "secret-123", Redirect }));
+            Assert.True(Helpers.WaitFor(() => browser.Opened().Length == before + 1));
+            var request = (HttpWebRequest)WebRequest.Create(browser.Opened().Last());
             request.AllowAutoRedirect = false;
             using (var response = (HttpWebResponse)request.GetResponse())
             {
@@ -62,9 +55,9 @@ namespace Tests
         public async Task GetCode_OpensTheAuthorizePageOrRefusesAShortSecret()
         {
             await GetCode();
-            Assert.Equal(salesforce.Salesforce.Url + "/services/oauth2/authorize?response_type=code&client_id=client-1&redirect_uri=" + Redirect, Opened().Last());
-            Assert.Equal(false, await module.GetCode(new object[] { browser, "client-1", "short", Redirect }));
-            Assert.Single(Opened());
+            Assert.Equal(salesforce.Salesforce.Url + "/services/oauth2/authorize?response_type=code&client_id=client-1&redirect_uri=" + Redirect, browser.Opened().Last());
+            Assert.Equal(false, await module.GetCode(new object[] { browser.Path, "client-1", "short", Redirect }));
+            Assert.Single(browser.Opened());
         }
 
         [Fact]
@@ -82,30 +75,30 @@ namespace Tests
             Assert.NotEqual("", refreshToken);
             Assert.Equal("400", await module.AccessToken(new object[] { code }));
 
-            Assert.Equal("", await module.ShowContact(new object[] { "+15550105555", 7, 1, browser, refreshToken }));
-            Assert.True(Helpers.WaitFor(() => Opened().Last().EndsWith("/e")));
+            Assert.Equal("", await module.ShowContact(new object[] { "+15550105555", 7, 1, browser.Path, refreshToken }));
+            Assert.True(Helpers.WaitFor(() => browser.Opened().Last().EndsWith("/e")));
         }
 
         [Fact]
         public async Task ShowContact_CreatesThenFindsTheContact()
         {
             string refreshToken = (string)await module.AccessToken(new object[] { await GetCode() });
-            await module.ShowContact(new object[] { "+15550101234", 7, 1, browser, refreshToken });
-            Assert.True(Helpers.WaitFor(() => Opened().Length == 2));
+            await module.ShowContact(new object[] { "+15550101234", 7, 1, browser.Path, refreshToken });
+            Assert.True(Helpers.WaitFor(() => browser.Opened().Length == 2));
             string created = salesforce.Salesforce.Output.Last(l => l.StartsWith("created") && l.Contains("\"0101234\""));
             string id = created.Substring(created.IndexOf("\"Id\": \"") + 7, 15);
-            Assert.Equal(salesforce.Salesforce.Url + "/" + id + "/e", Opened()[1]);
+            Assert.Equal(salesforce.Salesforce.Url + "/" + id + "/e", browser.Opened()[1]);
 
-            await module.ShowContact(new object[] { "0044155501012340101234", 7, 0, browser, refreshToken });
-            Assert.True(Helpers.WaitFor(() => Opened().Length == 3));
-            Assert.Equal(Opened()[1], Opened()[2]);
+            await module.ShowContact(new object[] { "0044155501012340101234", 7, 0, browser.Path, refreshToken });
+            Assert.True(Helpers.WaitFor(() => browser.Opened().Length == 3));
+            Assert.Equal(browser.Opened()[1], browser.Opened()[2]);
         }
 
         [Fact]
         public async Task StoreCallInformation_PrependsTheCallLineToTheDescription()
         {
             string refreshToken = (string)await module.AccessToken(new object[] { await GetCode() });
-            await module.ShowContact(new object[] { "+15550107777", 7, 1, browser, refreshToken });
+            await module.ShowContact(new object[] { "+15550107777", 7, 1, browser.Path, refreshToken });
             object[] call = { "+15550107777", 7, "Outbound", "Busy", "2026-01-05 09:30:00", "2026-01-05 09:31:00", refreshToken };
             await module.StoreCallInformation(call);
             await module.StoreCallInformation(call);
@@ -119,9 +112,9 @@ namespace Tests
         {
             string refreshToken = (string)await module.AccessToken(new object[] { await GetCode() });
             await module.ClearToken();
-            await module.ShowContact(new object[] { "+15550108888", 7, 1, browser, refreshToken });
-            Assert.True(Helpers.WaitFor(() => Opened().Length == 2));
-            Assert.EndsWith("/e", Opened()[1]);
+            await module.ShowContact(new object[] { "+15550108888", 7, 1, browser.Path, refreshToken });
+            Assert.True(Helpers.WaitFor(() => browser.Opened().Length == 2));
+            Assert.EndsWith("/e", browser.Opened()[1]);
         }
 
         [Fact]
