@@ -74,7 +74,7 @@ namespace Tests
         readonly Process process;
         public readonly string Url;
         /// <summary>What the stand-in printed after its first line.</summary>
-        public readonly List<string> Output = new List<string>();
+        readonly List<string> Output = new List<string>();
 
         public StubServer(string script, string port = "0")
         {

@@ -85,7 +85,9 @@ namespace Tests
             string refreshToken = (string)await module.AccessToken(new object[] { await GetCode() });
             await module.ShowContact(new object[] { "+15550101234", 7, 1, browser.Path, refreshToken });
             Assert.True(Helpers.WaitFor(() => browser.Opened().Length == 2));
-            string created = salesforce.Salesforce.Output.Last(l => l.StartsWith("created") && l.Contains("\"0101234\""));
+            Func<string, bool> isCreated = l => l.StartsWith("created") && l.Contains("\"0101234\"");
+            Assert.True(Helpers.WaitFor(() => salesforce.Salesforce.Lines().Any(isCreated)));
+            string created = salesforce.Salesforce.Lines().Last(isCreated);
             string id = created.Substring(created.IndexOf("\"Id\": \"") + 7, 15);
             Assert.Equal(salesforce.Salesforce.Url + "/" + id + "/e", browser.Opened()[1]);
 
@@ -104,7 +106,7 @@ namespace Tests
             await module.StoreCallInformation(call);
 
             string line = new DateTime(2026, 1, 5, 9, 30, 0) + ": Not answered outbound call to number 0107777\\r\\n";
-            Assert.Contains("\"Description\": \"" + line + line + "\"", salesforce.Salesforce.Output.Last());
+            Assert.True(Helpers.WaitFor(() => salesforce.Salesforce.Lines().Last().Contains("\"Description\": \"" + line + line + "\"")));
         }
 
         [Fact]
