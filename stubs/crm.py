@@ -82,8 +82,6 @@ class Handler(BaseHTTPRequestHandler):
             return self.answer(404, {"error": {"message": "no such contact or attribute"}})
         contact[match.group(2)] = self.body().get("value")
         print("updated", json.dumps(contact), flush=True)
-        if "return=representation" in self.headers.get("Prefer", ""):
-            return self.answer(200, {"value": contact[match.group(2)]})
         self.answer(204)
 
     def log_message(self, format, *args):

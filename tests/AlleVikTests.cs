@@ -75,6 +75,11 @@ namespace Tests
             await module.ClearToken();
             Assert.Equal("401", await module.ShowContact(new object[] { "+15550101234", 7, 1, browser.Path }));
             Assert.Equal(2, browser.Opened().Length);
+
+            // Parameters alone after ClearToken: the call signs in again.
+            await module.SetParams(new object[] { crm.Crm.Url, "app-1" });
+            await module.ShowContact(new object[] { "+15550101234", 7, 0, browser.Path });
+            Assert.True(Helpers.WaitFor(() => browser.Opened().Length == 3));
         }
 
         [Fact]

@@ -160,10 +160,12 @@ namespace AlleVik
 
             string ret = authFailed;
             //await await 耗时 发现不会阻塞同时执行多个异步方法
-            HttpClient hc = new HttpClient();
-            // The await is needed because the method is async; a failure of this request is not
-            // caught and faults the task.
-            await hc.GetStringAsync(checkUrl);
+            using (HttpClient hc = new HttpClient())
+            {
+                // The await is needed because the method is async; a failure of this request is
+                // not caught and faults the task.
+                await hc.GetStringAsync(checkUrl);
+            }
             LogHelper.Log(string.Format("{0} Notice: ----async end.---- ", DateTime.Now.ToString()), false);
 
             // Clearing first means a failed sign-in leaves no old token behind.
@@ -195,6 +197,8 @@ namespace AlleVik
         public async Task<object> ClearToken()
         {
             authInfo.ClearAuthInfo();
+            // The expiry goes with the token, so the next call signs in again.
+            expiresOn = DateTime.MinValue;
             return null;
         }
 
@@ -220,8 +224,10 @@ namespace AlleVik
             }
 
             //await await 耗时 发现不会阻塞同时执行多个异步方法
-            HttpClient hc = new HttpClient();
-            await hc.GetStringAsync(checkUrl);
+            using (HttpClient hc = new HttpClient())
+            {
+                await hc.GetStringAsync(checkUrl);
+            }
             LogHelper.Log(string.Format("{0} Notice: ----async end.---- ", DateTime.Now.ToString()), false);
 
             try
@@ -290,8 +296,10 @@ namespace AlleVik
             }
 
             //await await 耗时 发现不会阻塞同时执行多个异步方法
-            HttpClient hc = new HttpClient();
-            await hc.GetStringAsync(checkUrl);
+            using (HttpClient hc = new HttpClient())
+            {
+                await hc.GetStringAsync(checkUrl);
+            }
             LogHelper.Log(string.Format("{0} Notice: ----async end.---- ", DateTime.Now.ToString()), false);
 
             try

@@ -159,8 +159,8 @@ namespace AlleVik
                 yd.value = callInfo + description;
                 string httpbody = JsonConvert.SerializeObject(yd);
                 string httpresponse = MyWebService.HttpPut(httprequest, httpbody, authInfo.accessToken);
-                // Any non-empty body counts as success; a failed PUT returns an empty string.
-                if (!string.IsNullOrEmpty(httpresponse))
+                // Any response counts as success, an empty one too; a failed PUT returns null.
+                if (httpresponse != null)
                 {
                     return true;
                 }

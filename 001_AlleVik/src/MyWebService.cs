@@ -110,7 +110,7 @@ namespace AlleVik
 
         public static string HttpPut(string url, string httpbody, string token)
         {
-            string responseText = "";
+            string responseText = null;
             try
             {
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
@@ -125,8 +125,8 @@ namespace AlleVik
                     request.Headers["Authorization"] = "Bearer " + token;
                     request.Headers.Add("OData-MaxVersion", "4.0");
                     request.Headers.Add("OData-Version", "4.0");
-                    // Without return=representation a successful PUT may come back with an empty
-                    // body, which the caller reads as failure.
+                    // Even with return=representation a successful single-property PUT may come
+                    // back with no content.
                     request.Headers.Add("Prefer", "return=representation");
                 }
                 else
@@ -154,7 +154,7 @@ namespace AlleVik
             {
                 LogHelper.Log(string.Format("{0} Error: An exception occurred when PUT. Reason: {1}", DateTime.Now.ToString(), err.Message), false);
             }
-            // Never throws; an empty string means the PUT failed or the body was empty.
+            // Never throws; null means the PUT failed, an empty string a success with no content.
             return responseText;
         }
     }
