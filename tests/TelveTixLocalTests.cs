@@ -19,6 +19,20 @@ namespace Tests
         }
 
         [Fact]
+        public async Task Log_PastFiveMegabytes_IsMovedOverTheEarlierBackup()
+        {
+            string folder = Helpers.NewFolder();
+            File.WriteAllText(folder + "\\TelveTix.log", new string('x', 5 * 1024 * 1024 + 1));
+            File.WriteAllText(folder + "\\TelveTix2.log", "older");
+            await module.SetLogPath(folder);
+            await module.DelRegedit(null);
+            Assert.Equal(5 * 1024 * 1024 + 1, new FileInfo(folder + "\\TelveTix2.log").Length);
+            string log = File.ReadAllText(folder + "\\TelveTix.log");
+            Assert.Contains("Notice: Delete regedit.", log);
+            Assert.DoesNotContain("xx", log);
+        }
+
+        [Fact]
         public async Task AddRegedit_ThenDelRegedit_WritesAndRemovesTheAddInKey()
         {
             const string key = "[HKEY_CURRENT_USER\\Software\\Microsoft\\Office\\Outlook\\Addins\\WelraTor]";

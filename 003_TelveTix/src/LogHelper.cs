@@ -21,10 +21,11 @@ namespace TelveTix
             FileInfo info = new FileInfo(file);
             if (info.Exists)
             {
-                // Past 5 MB the log is renamed to TelveTix2.log so a fresh file starts; File.Move
-                // throws if TelveTix2.log already exists.
+                // Past 5 MB the log is renamed to TelveTix2.log, replacing an earlier one, so a
+                // fresh file starts.
                 if (info.Length > 5 * 1024 * 1024)
                 {
+                    File.Delete(logPath + "\\TelveTix2.log");
                     File.Move(file, logPath +"\\TelveTix2.log");
                 }
             }

@@ -17,7 +17,8 @@ namespace TelveTix
     {
         /// <summary>
         /// Returns the response body only when getResponse is true and the status is OK; empty
-        /// input, a non-OK status and any exception all give null.
+        /// input, a non-OK status and any exception all give null. Without getResponse the
+        /// response is closed when it comes, without waiting for it, so its connection is let go.
         /// </summary>
         static private string SendRequest(string jsonInputData, bool getResponse)
         {
@@ -60,9 +61,22 @@ namespace TelveTix
                         }
                     }
                 }
-                else return null;
+                else
+                {
+                    request.GetResponseAsync().ContinueWith(t => { if (t.Status == TaskStatus.RanToCompletion) t.Result.Close(); });
+                    return null;
+                }
             }
             catch { return null; }
+        }
+
+        /// <summary>
+        /// Escapes backslashes and single quotes, so a value stays one string in the single-quoted
+        /// request.
+        /// </summary>
+        static private string Escape(string value)
+        {
+            return value.Replace("\\", "\\\\").Replace("'", "\\'");
         }
 
         /// <summary>
@@ -194,10 +208,12 @@ namespace TelveTix
 
         public async Task<object> GetFolders(object input)
         {
-            HttpClient httpClient = new HttpClient();
-            // Throws if the local endpoint is unreachable or returns an error status, before
-            // anything is sent.
-            await httpClient.GetStringAsync("http://127.0.0.1:2345/talbefen/plugin");
+            using (HttpClient httpClient = new HttpClient())
+            {
+                // Throws if the local endpoint is unreachable or returns an error status, before
+                // anything is sent.
+                await httpClient.GetStringAsync("http://127.0.0.1:2345/talbefen/plugin");
+            }
 
             LogHelper.Log(String.Format("{0} Notice: Get folders.", DateTime.Now.ToString()), false);
             return SendRequest("{\'client_id\':\'TALBEFEN\',\'operate\':\'getfolders\'}", true);
@@ -205,8 +221,10 @@ namespace TelveTix
 
         public async Task<object> ShowContact(object[] input)
         {
-            HttpClient httpClient = new HttpClient();
-            await httpClient.GetStringAsync("http://127.0.0.1:2345/talbefen/plugin");
+            using (HttpClient httpClient = new HttpClient())
+            {
+                await httpClient.GetStringAsync("http://127.0.0.1:2345/talbefen/plugin");
+            }
 
             string callNumber = input[0].ToString();
             // Numbers are matched by their last contactMatchLen digits, e.g. "0123456789" with 7
@@ -221,20 +239,22 @@ namespace TelveTix
 
             // The find step must echo back the same contact id; any other reply, including null
             // from a failure, means the contact is treated as not found and -1 is returned.
-            if (!String.Equals(SendRequest("{\'client_id\':\'TALBEFEN\',\'operate\':\'findcontact\',\'contact_number\':\'[CALLERID]\',\'use_path\':\'[USEPATH]\'}".Replace("[CALLERID]", contactId).Replace("[USEPATH]", usePath.Replace("\\", "\\\\")), true), contactId))
+            if (!String.Equals(SendRequest("{\'client_id\':\'TALBEFEN\',\'operate\':\'findcontact\',\'contact_number\':\'[CALLERID]\',\'use_path\':\'[USEPATH]\'}".Replace("[CALLERID]", Escape(contactId)).Replace("[USEPATH]", Escape(usePath)), true), contactId))
             {
                 LogHelper.Log(String.Format("{0} Warning: Not find/open contact {1}.", DateTime.Now.ToString(), callNumber), false);
                 return -1;
             }
             // Opening is sent only after a successful find, and its response is not read.
-            SendRequest("{\'client_id\':\'TALBEFEN\',\'operate\':\'opencontact\',\'contact_number\':\'[CALLERID]\',\'use_path\':\'[USEPATH]\'}".Replace("[CALLERID]", contactId).Replace("[USEPATH]", usePath.Replace("\\", "\\\\")), false);
+            SendRequest("{\'client_id\':\'TALBEFEN\',\'operate\':\'opencontact\',\'contact_number\':\'[CALLERID]\',\'use_path\':\'[USEPATH]\'}".Replace("[CALLERID]", Escape(contactId)).Replace("[USEPATH]", Escape(usePath)), false);
             return 0;
         }
 
         public async Task<object> CreateContact(object[] input)
         {
-            HttpClient httpClient = new HttpClient();
-            await httpClient.GetStringAsync("http://127.0.0.1:2345/talbefen/plugin");
+            using (HttpClient httpClient = new HttpClient())
+            {
+                await httpClient.GetStringAsync("http://127.0.0.1:2345/talbefen/plugin");
+            }
 
             string callNumber = input[0].ToString();
             int contactMatchLen = int.Parse(input[1].ToString());
@@ -245,7 +265,7 @@ namespace TelveTix
 
             // The [CALLLOG] placeholder is left unreplaced here, so the literal text goes in the
             // call_log field.
-            string data = "{\'client_id\':\'TALBEFEN\',\'operate\':\'newcontact\',\'contact_number\':\'[CALLERID]\',\'call_log\':\'[CALLLOG]\',\'use_path\':\'[USEPATH]\'}".Replace("[CALLERID]", contactId).Replace("[USEPATH]", usePath.Replace("\\", "\\\\"));
+            string data = "{\'client_id\':\'TALBEFEN\',\'operate\':\'newcontact\',\'contact_number\':\'[CALLERID]\',\'call_log\':\'[CALLLOG]\',\'use_path\':\'[USEPATH]\'}".Replace("[CALLERID]", Escape(contactId)).Replace("[USEPATH]", Escape(usePath));
 
             LogHelper.Log(String.Format("{0} Notice: Create new contact {1}.", DateTime.Now.ToString(), callNumber), false);
 
@@ -256,8 +276,10 @@ namespace TelveTix
 
         public async Task<object> StoreCallInformation(object[] input)
         {
-            HttpClient httpClient = new HttpClient();
-            await httpClient.GetStringAsync("http://127.0.0.1:2345/talbefen/plugin");
+            using (HttpClient httpClient = new HttpClient())
+            {
+                await httpClient.GetStringAsync("http://127.0.0.1:2345/talbefen/plugin");
+            }
 
             string callNumber = input[0].ToString();
             int contactMatchLen = int.Parse(input[1].ToString());
@@ -275,9 +297,7 @@ namespace TelveTix
                 callNumber.Substring(callNumber.Length - contactMatchLen) : callNumber;
             string callLog = CallLog(callNumber, callType, callState, start, end);
 
-            // Values are inserted without escaping, so a quote in the number, call log or path
-            // changes the JSON structure.
-            string data = "{\'client_id\':\'TALBEFEN\',\'operate\':\'calllog\',\'contact_number\':\'[CALLERID]\',\'call_log\':\'[CALLLOG]\',\'use_path\':\'[USEPATH]\'}".Replace("[CALLERID]", contactId).Replace("[CALLLOG]", callLog).Replace("[USEPATH]", usePath.Replace("\\", "\\\\"));
+            string data = "{\'client_id\':\'TALBEFEN\',\'operate\':\'calllog\',\'contact_number\':\'[CALLERID]\',\'call_log\':\'[CALLLOG]\',\'use_path\':\'[USEPATH]\'}".Replace("[CALLERID]", Escape(contactId)).Replace("[CALLLOG]", Escape(callLog)).Replace("[USEPATH]", Escape(usePath));
 
             LogHelper.Log(String.Format("{0} Notice: Store contact {1} call information.", DateTime.Now.ToString(), callNumber), false);
 
