@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading;
 using OutlookStandIn;
 using Xunit;
 
@@ -7,7 +8,14 @@ namespace Tests
 {
     public class PbxFixture : IDisposable
     {
-        public readonly StubServer Pbx = new StubServer("pbx.py", "3001");
+        public StubServer Pbx = new StubServer("pbx.py", "3001");
+
+        /// <summary>Starts the phone client anew: it knows none of the codes it gave before.</summary>
+        public void Restart()
+        {
+            Pbx.Dispose();
+            Pbx = new StubServer("pbx.py", "3001");
+        }
 
         public void Dispose()
         {
@@ -17,13 +25,15 @@ namespace Tests
 
     public class ContactMenuTests : IClassFixture<PbxFixture>
     {
-        readonly StubServer pbx;
+        readonly PbxFixture fixture;
         readonly OutlookHost outlook = Outlook.Host;
 
         public ContactMenuTests(PbxFixture fixture)
         {
-            pbx = fixture.Pbx;
+            this.fixture = fixture;
         }
+
+        StubServer pbx => fixture.Pbx;
 
         void SelectNew(string folder, string fields)
         {
@@ -44,6 +54,28 @@ namespace Tests
             outlook.Execute("click CallMobile");
             Assert.True(Helpers.WaitFor(() => pbx.Lines().Count(l => l == "calling 5550106666") == 2));
             Assert.Equal(new[] { "refreshed", "calling 5550106666" }, pbx.Lines().Skip(pbx.Lines().Length - 2));
+
+            // Each dial lets its connection go, so the dials after it go through too.
+            outlook.Execute("click CallMobile");
+            Assert.True(Helpers.WaitFor(() => pbx.Lines().Count(l => l == "calling 5550106666") == 3));
+        }
+
+        [Fact]
+        public void Click_AuthorizesAgain_AfterThePhoneClientForgetsItsCodes()
+        {
+            SelectNew("Contacts", "FullName=Lea PagerNumber=5550105555");
+            outlook.Execute("click CallPager");
+            Assert.True(Helpers.WaitFor(() => pbx.Lines().Contains("calling 5550105555")));
+
+            // The first dial after the restart is refused; a later one authorizes again.
+            fixture.Restart();
+            Assert.True(Helpers.WaitFor(() =>
+            {
+                outlook.Execute("click CallPager");
+                Thread.Sleep(500);
+                return pbx.Lines().Contains("calling 5550105555");
+            }));
+            Assert.Equal("authorized", pbx.Lines().First());
         }
 
         [Fact]

@@ -112,6 +112,7 @@ namespace Tests
         public void Dispose()
         {
             process.Kill();
+            process.WaitForExit();
         }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Threading.Tasks;
 using OutlookStandIn;
 using Xunit;
@@ -54,6 +55,20 @@ namespace Tests
         {
             Assert.Equal(0, await module.CreateContact(new object[] { "+15550103333", 7, Team }));
             Assert.True(Helpers.WaitFor(() => Outlook.Screen().Contains(@"display \\Outlook\Contacts\Team (new): BusinessTelephoneNumber=0103333")));
+
+            // Requests whose answer is not read still let their connection go.
+            for (int i = 0; i < 3; i++) await module.CreateContact(new object[] { "+15550103333", 7, Team });
+            Assert.Equal(Contacts + Team, await module.GetFolders(null));
+        }
+
+        [Fact]
+        public void Listener_ReadsAJsonBodyWhoseContentTypeNamesACharset()
+        {
+            using (var client = new WebClient())
+            {
+                client.Headers[HttpRequestHeader.ContentType] = "application/json; charset=utf-8";
+                Assert.Equal(Contacts + Team, client.UploadString("http://127.0.0.1:2345/talbefen/plugin/", "{'client_id':'TALBEFEN','operate':'getfolders'}"));
+            }
         }
 
         [Fact]

@@ -58,11 +58,13 @@ namespace WelraTor
         /// </summary>
         async private Task<string> GetAccessTokenAsync(bool refresh)
         {
-            HttpClient check = new HttpClient();
-            // This request only has to succeed. It sits outside the try, so if the local client is
-            // not answering, the exception leaves this method and ends the call attempt in the
-            // caller's catch.
-            string checkString = await check.GetStringAsync("http://127.0.0.1:2345/talbefen/plugin");
+            using (HttpClient check = new HttpClient())
+            {
+                // This request only has to succeed. It sits outside the try, so if the local client
+                // is not answering, the exception leaves this method and ends the call attempt in
+                // the caller's catch.
+                string checkString = await check.GetStringAsync("http://127.0.0.1:2345/talbefen/plugin");
+            }
 
             try
             {
@@ -151,6 +153,9 @@ namespace WelraTor
             }
             catch
             {
+                // A rejected refresh or authorization drops the token pair, so the next call
+                // authorizes from scratch.
+                _linker = new LinkInfo();
                 return null;
             }
         }
@@ -164,9 +169,13 @@ namespace WelraTor
             try
             {
                 var token = await GetAccessTokenAsync(true);
+                // Without a token nothing is dialled.
+                if (string.IsNullOrEmpty(token))
+                {
+                    return;
+                }
 
-                // For example, token t1 and number 555 give {"token":"t1","num":"555"}. A null
-                // token is removed by Replace, leaving "token":"".
+                // For example, token t1 and number 555 give {"token":"t1","num":"555"}.
                 string param = "{\"token\":\"[TOKEN]\",\"num\":\"[NUMBER]\"}".Replace("[TOKEN]", token).Replace("[NUMBER]", number);
                 string url = "https://localhost:3001/pcapi/v1/accessed/call";
                 ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(CheckValidationResult);
@@ -180,7 +189,8 @@ namespace WelraTor
                 Stream requestStream = httpWebRequest.GetRequestStream();
                 requestStream.Write(bufferData, 0, bufferData.Length);
                 requestStream.Close();
-
+                // Closing the response lets its connection go for the next dial.
+                httpWebRequest.GetResponse().Close();
             }
             catch
             {

@@ -35,7 +35,7 @@ namespace WelraTor
                 var requestReader = new StreamReader(requestStream, context.Request.ContentEncoding);
 
                 RequestParameter requestParameter = null;
-                if (context.Request.ContentType.Equals("application/json"))
+                if (context.Request.ContentType.StartsWith("application/json"))
                 {
                     requestParameter = JsonConvert.DeserializeObject<RequestParameter>(requestReader.ReadToEnd());
                 }
@@ -56,7 +56,7 @@ namespace WelraTor
                 string responseString = null;
 
                 var requestParameter = GetRequestParameter(context);
-                if (requestParameter != null && requestParameter.client_id.Equals("TALBEFEN"))
+                if (requestParameter != null && requestParameter.client_id == "TALBEFEN")
                 {
                     switch (requestParameter.operate)
                     {
