@@ -50,6 +50,8 @@ namespace AlleVik
             }
             catch (Exception err)
             {
+                // An error status comes with its response, which is closed to let its connection go.
+                (err as WebException)?.Response?.Close();
                 LogHelper.Log(string.Format("{0} Error: An exception occurred when GET. Reason: {1}", DateTime.Now.ToString(), err.Message), false);
             }
             // Never throws; failure is signalled only by an empty string.
@@ -102,6 +104,7 @@ namespace AlleVik
             }
             catch (Exception err)
             {
+                (err as WebException)?.Response?.Close();
                 LogHelper.Log(string.Format("{0} Error: An exception occurred when POST. Reason: {1}", DateTime.Now.ToString(), err.Message), false);
             }
             // Never throws; an empty string means the POST failed.
@@ -152,6 +155,7 @@ namespace AlleVik
             }
             catch (Exception err)
             {
+                (err as WebException)?.Response?.Close();
                 LogHelper.Log(string.Format("{0} Error: An exception occurred when PUT. Reason: {1}", DateTime.Now.ToString(), err.Message), false);
             }
             // Never throws; null means the PUT failed, an empty string a success with no content.

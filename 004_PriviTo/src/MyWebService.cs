@@ -56,6 +56,8 @@ namespace PriviTo
             }
             catch (WebException we)
             {
+                // An error status comes with its response, which is closed to let its connection go.
+                we.Response?.Close();
                 // The status code is read as the three characters after the first "(" in the
                 // exception message; if the message has no "(", IndexOf gives -1 and the substring
                 // starts at index 0 instead.
@@ -115,18 +117,20 @@ namespace PriviTo
                 
                 using (HttpWebResponse response = (HttpWebResponse)httpWebRequest.GetResponse())
                 {
-                    // This line runs before the stream is read, so it always logs the empty
-                    // initial result.
-                    LogHelper.Log(string.Format("{0} Post Response Text: {1}. ", DateTime.Now.ToString(), result), false);
                     using (Stream stream = response.GetResponseStream())
                     {
                         StreamReader sr = new StreamReader(stream);
                         result = sr.ReadToEnd();
                     }
+                    // Masked like the body: without a token this is the sign-in, which answers
+                    // with the tokens.
+                    LogHelper.Log(string.Format("{0} Post Response Text: {1}. ", DateTime.Now.ToString(),
+                        string.IsNullOrEmpty(token) ? "***" : result), false);
                 }
             }
             catch (WebException we)
             {
+                we.Response?.Close();
                 string errorMessage = we.Message.Substring(we.Message.IndexOf("(") + 1, 3);
                 LogHelper.Log(string.Format("{0} Error: An exception occurred when POST. Reason: {1}, statuscode: {2}",
                     DateTime.Now.ToString(), we.Message, errorMessage), false);
