@@ -62,7 +62,7 @@ namespace AlleVik
             {
                 // Only lastname and mobilephone are sent; the placeholder last name is meant to be
                 // edited by the user later.
-                ObreNix newcontact = new ObreNix()
+                NewContactJson newcontact = new NewContactJson()
                 {
                     lastname = "Edit Last Name",
                     mobilephone = string.Format("{0}", contactNumber)

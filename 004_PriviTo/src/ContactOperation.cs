@@ -82,8 +82,8 @@ namespace PriviTo
 			try
 			{
 				var createUrl = authInfo.instance_url + "/services/data/v[version]/sobjects/contact/".Replace("[version]", version);
-				ObreNix ysJson = new ObreNix() { lastname = "Edit Last Name", mobilephone = string.Format("{0}", contactNumber) };
-				string body = JsonConvert.SerializeObject(ysJson);
+				NewContactJson newContact = new NewContactJson() { lastname = "Edit Last Name", mobilephone = string.Format("{0}", contactNumber) };
+				string body = JsonConvert.SerializeObject(newContact);
 
 				var retStr = MyWebService.HttpPost(createUrl, body, authInfo.access_token);
 				LogHelper.Log(string.Format("{0} Notice: Create new contact httpreponse: {1} .", DateTime.Now.ToString(), retStr), false);

@@ -1,7 +1,7 @@
 namespace AlleVik
 {
     //新建联系人请求体
-    class ObreNix
+    class NewContactJson
     {
         /// <summary>
         /// Property names are serialized as they stand and must match the contact entity's
