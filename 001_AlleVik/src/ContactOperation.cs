@@ -130,7 +130,7 @@ namespace AlleVik
         {
             LogHelper.Log(string.Format("{0} Notice: Store contact [{1}] call info.", DateTime.Now.ToString(), contactNumber), false);
             string contactInfo = FindContact(contactNumber);
-            DescriptionJson yd = new DescriptionJson();
+            DescriptionJson descJson = new DescriptionJson();
             if (string.IsNullOrEmpty(contactInfo))
             {
                 LogHelper.Log(string.Format("{0} Warning: Not find contact {1} before store call info.", DateTime.Now.ToString(), contactNumber), false);
@@ -156,8 +156,8 @@ namespace AlleVik
                 string httprequest = authInfo.resource + string.Format("/api/data/v8.2/contacts({0})/description", contactId);
                 // The new line goes in front so the notes read newest first; the whole description
                 // is replaced, not merged.
-                yd.value = callInfo + description;
-                string httpbody = JsonConvert.SerializeObject(yd);
+                descJson.value = callInfo + description;
+                string httpbody = JsonConvert.SerializeObject(descJson);
                 string httpresponse = MyWebService.HttpPut(httprequest, httpbody, authInfo.accessToken);
                 // Any response counts as success, an empty one too; a failed PUT returns null.
                 if (httpresponse != null)

@@ -232,20 +232,20 @@ namespace TelveTix
             int contactMatchLen = int.Parse(input[1].ToString());
             string usePath = input[2].ToString();
 
-            string contactId = (callNumber.Length > contactMatchLen) ?
+            string contactNumber = (callNumber.Length > contactMatchLen) ?
                 callNumber.Substring(callNumber.Length - contactMatchLen) : callNumber;
 
             LogHelper.Log(String.Format("{0} Notice: Open contact {1}.", DateTime.Now.ToString(), callNumber), false);
 
-            // The find step must echo back the same contact id; any other reply, including null
+            // The find step must echo back the same contact number; any other reply, including null
             // from a failure, means the contact is treated as not found and -1 is returned.
-            if (!String.Equals(SendRequest("{\'client_id\':\'TALBEFEN\',\'operate\':\'findcontact\',\'contact_number\':\'[CALLERID]\',\'use_path\':\'[USEPATH]\'}".Replace("[CALLERID]", Escape(contactId)).Replace("[USEPATH]", Escape(usePath)), true), contactId))
+            if (!String.Equals(SendRequest("{\'client_id\':\'TALBEFEN\',\'operate\':\'findcontact\',\'contact_number\':\'[CALLERID]\',\'use_path\':\'[USEPATH]\'}".Replace("[CALLERID]", Escape(contactNumber)).Replace("[USEPATH]", Escape(usePath)), true), contactNumber))
             {
                 LogHelper.Log(String.Format("{0} Warning: Not find/open contact {1}.", DateTime.Now.ToString(), callNumber), false);
                 return -1;
             }
             // Opening is sent only after a successful find, and its response is not read.
-            SendRequest("{\'client_id\':\'TALBEFEN\',\'operate\':\'opencontact\',\'contact_number\':\'[CALLERID]\',\'use_path\':\'[USEPATH]\'}".Replace("[CALLERID]", Escape(contactId)).Replace("[USEPATH]", Escape(usePath)), false);
+            SendRequest("{\'client_id\':\'TALBEFEN\',\'operate\':\'opencontact\',\'contact_number\':\'[CALLERID]\',\'use_path\':\'[USEPATH]\'}".Replace("[CALLERID]", Escape(contactNumber)).Replace("[USEPATH]", Escape(usePath)), false);
             return 0;
         }
 
@@ -260,12 +260,12 @@ namespace TelveTix
             int contactMatchLen = int.Parse(input[1].ToString());
             string usePath = input[2].ToString();
 
-            string contactId = (callNumber.Length > contactMatchLen) ?
+            string contactNumber = (callNumber.Length > contactMatchLen) ?
                 callNumber.Substring(callNumber.Length - contactMatchLen) : callNumber;
 
             // The [CALLLOG] placeholder is left unreplaced here, so the literal text goes in the
             // call_log field.
-            string data = "{\'client_id\':\'TALBEFEN\',\'operate\':\'newcontact\',\'contact_number\':\'[CALLERID]\',\'call_log\':\'[CALLLOG]\',\'use_path\':\'[USEPATH]\'}".Replace("[CALLERID]", Escape(contactId)).Replace("[USEPATH]", Escape(usePath));
+            string data = "{\'client_id\':\'TALBEFEN\',\'operate\':\'newcontact\',\'contact_number\':\'[CALLERID]\',\'call_log\':\'[CALLLOG]\',\'use_path\':\'[USEPATH]\'}".Replace("[CALLERID]", Escape(contactNumber)).Replace("[USEPATH]", Escape(usePath));
 
             LogHelper.Log(String.Format("{0} Notice: Create new contact {1}.", DateTime.Now.ToString(), callNumber), false);
 
@@ -293,11 +293,11 @@ namespace TelveTix
             DateTime end = (callStart == null || callEnd == null) ? DateTime.Now : (DateTime)callEnd;
             string usePath = input[6].ToString();
 
-            string contactId = (callNumber.Length > contactMatchLen) ?
+            string contactNumber = (callNumber.Length > contactMatchLen) ?
                 callNumber.Substring(callNumber.Length - contactMatchLen) : callNumber;
             string callLog = CallLog(callNumber, callType, callState, start, end);
 
-            string data = "{\'client_id\':\'TALBEFEN\',\'operate\':\'calllog\',\'contact_number\':\'[CALLERID]\',\'call_log\':\'[CALLLOG]\',\'use_path\':\'[USEPATH]\'}".Replace("[CALLERID]", Escape(contactId)).Replace("[CALLLOG]", Escape(callLog)).Replace("[USEPATH]", Escape(usePath));
+            string data = "{\'client_id\':\'TALBEFEN\',\'operate\':\'calllog\',\'contact_number\':\'[CALLERID]\',\'call_log\':\'[CALLLOG]\',\'use_path\':\'[USEPATH]\'}".Replace("[CALLERID]", Escape(contactNumber)).Replace("[CALLLOG]", Escape(callLog)).Replace("[USEPATH]", Escape(usePath));
 
             LogHelper.Log(String.Format("{0} Notice: Store contact {1} call information.", DateTime.Now.ToString(), callNumber), false);
 

@@ -98,7 +98,7 @@ namespace PriviTo
 			}
 		}
 
-		private bool RefreshAcccessToken()
+		private bool RefreshAccessToken()
 		{
 			try
 			{
@@ -155,10 +155,10 @@ namespace PriviTo
 				{
 					LogHelper.Log(string.Format("{0} Notice: get AccessToken. ", DateTime.Now.ToString()), false);
 
-					ContactOperation ys = new ContactOperation(authInfo);
-					if (ys != null)
+					ContactOperation contactHelper = new ContactOperation(authInfo);
+					if (contactHelper != null)
 					{
-						ContactOperation.version = ys.GetVersion();
+						ContactOperation.version = contactHelper.GetVersion();
 						LogHelper.Log(string.Format("{0} Notice: get version [V{1}]. ", DateTime.Now.ToString(), ContactOperation.version), false);
 
 						if (!string.IsNullOrEmpty(ContactOperation.version))
@@ -367,11 +367,11 @@ namespace PriviTo
 				LogHelper.Log(string.Format("{0} refresh_token before DESDecrypt received.", DateTime.Now.ToString()), false);
 				authInfo.refresh_token = DESDecrypt(refreshToken);
 				var realNumber = contactNumber.Length > maxCompareLength ? contactNumber.Substring(contactNumber.Length - maxCompareLength) : contactNumber;
-				RefreshAcccessToken();
-				ContactOperation ys = new ContactOperation(authInfo);
-				if (ys != null)
+				RefreshAccessToken();
+				ContactOperation contactHelper = new ContactOperation(authInfo);
+				if (contactHelper != null)
 				{
-					var url = ys.ShowContact(realNumber, createIfNotFound);
+					var url = contactHelper.ShowContact(realNumber, createIfNotFound);
 					LaunchUrl(url, browserPath);
 				}
 				else
@@ -435,11 +435,11 @@ namespace PriviTo
 					LogHelper.Log(string.Format("{0} refresh_token before DESDecrypt received.", DateTime.Now.ToString()), false);
 					authInfo.refresh_token = DESDecrypt(refreshToken);
 				}
-				RefreshAcccessToken();
-				ContactOperation ys = new ContactOperation(authInfo);
-				if (ys != null)
+				RefreshAccessToken();
+				ContactOperation contactHelper = new ContactOperation(authInfo);
+				if (contactHelper != null)
 				{
-					ys.StoreCallInformation(realNumber, callType, callState, callStart, callEnd);
+					contactHelper.StoreCallInformation(realNumber, callType, callState, callStart, callEnd);
 				}
 				else
 				{
