@@ -63,7 +63,7 @@ namespace WelraTor
                 // This request only has to succeed. It sits outside the try, so if the local client
                 // is not answering, the exception leaves this method and ends the call attempt in
                 // the caller's catch.
-                string checkString = await check.GetStringAsync("http://127.0.0.1:2345/talbefen/plugin");
+                await check.GetStringAsync("http://127.0.0.1:2345/talbefen/plugin");
             }
 
             try
@@ -115,9 +115,7 @@ namespace WelraTor
                         HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(url);
                         httpWebRequest.Method = "POST";
                         httpWebRequest.ContentType = "application/json";
-                        var encode = Encoding.Default;
-
-                        byte[] bufferData = encode.GetBytes(param);
+                        byte[] bufferData = Encoding.Default.GetBytes(param);
                         // ContentLength must equal the number of bytes written, so it comes from
                         // the encoded bytes and not from the string length.
                         httpWebRequest.ContentLength = bufferData.Length;
@@ -182,9 +180,7 @@ namespace WelraTor
                 HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(url);
                 httpWebRequest.Method = "POST";
                 httpWebRequest.ContentType = "application/json";
-                var encode = Encoding.Default;
-
-                byte[] bufferData = encode.GetBytes(param);
+                byte[] bufferData = Encoding.Default.GetBytes(param);
                 httpWebRequest.ContentLength = bufferData.Length;
                 Stream requestStream = httpWebRequest.GetRequestStream();
                 requestStream.Write(bufferData, 0, bufferData.Length);

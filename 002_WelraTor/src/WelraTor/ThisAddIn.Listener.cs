@@ -86,12 +86,11 @@ namespace WelraTor
                 {
                     responseString = "Talbefen Outlook Add - In";
                 }
-                string content = responseString.ToString();
-                byte[] buffer = Encoding.Default.GetBytes(content);
+                byte[] buffer = Encoding.Default.GetBytes(responseString);
                 response.ContentLength64 = buffer.Length;
-                Stream responsePutput = response.OutputStream;
-                responsePutput.Write(buffer, 0, buffer.Length);
-                responsePutput.Close();
+                Stream responseOutput = response.OutputStream;
+                responseOutput.Write(buffer, 0, buffer.Length);
+                responseOutput.Close();
             }
             catch { }
         }
@@ -117,13 +116,13 @@ namespace WelraTor
                 StringBuilder strFolders = new StringBuilder();
                 Outlook.MAPIFolder folder = Application.GetNamespace("MAPI").GetDefaultFolder(Outlook.OlDefaultFolders.olFolderContacts);
 
-                strFolders.Append(folder.FolderPath.ToString() + "\\;");
+                strFolders.Append(folder.FolderPath + "\\;");
 
                 foreach (Outlook.MAPIFolder subFolder in folder.Folders)
                 {
-                    if (subFolder.ShowAsOutlookAB && !strFolders.ToString().Contains(subFolder.FolderPath.ToString() + "\\;"))
+                    if (subFolder.ShowAsOutlookAB && !strFolders.ToString().Contains(subFolder.FolderPath + "\\;"))
                     {
-                        strFolders.Append(subFolder.FolderPath.ToString() + "\\;");
+                        strFolders.Append(subFolder.FolderPath + "\\;");
                     }
                 }
                 return strFolders.ToString();
@@ -158,7 +157,7 @@ namespace WelraTor
                                     "or[TTYTDDTelephoneNumber]='" + contactNumber + "'";
 
                 Outlook.MAPIFolder folder = Application.GetNamespace("MAPI").GetDefaultFolder(Outlook.OlDefaultFolders.olFolderContacts);
-                if (usePath.Contains(folder.FolderPath.ToString() + "\\;"))
+                if (usePath.Contains(folder.FolderPath + "\\;"))
                 {
                     outlookItems = folder.Items;
                     contactItem = (Outlook.ContactItem)outlookItems.Find(findString);
@@ -169,7 +168,7 @@ namespace WelraTor
 
                 foreach (Outlook.MAPIFolder subFolder in folder.Folders)
                 {
-                    if (subFolder.ShowAsOutlookAB && usePath.Contains(subFolder.FolderPath.ToString() + "\\;"))
+                    if (subFolder.ShowAsOutlookAB && usePath.Contains(subFolder.FolderPath + "\\;"))
                     {
                         outlookItems = subFolder.Items;
                         contactItem = (Outlook.ContactItem)outlookItems.Find(findString);
@@ -217,7 +216,7 @@ namespace WelraTor
                 {
                     Outlook.MAPIFolder folder = Application.GetNamespace("MAPI").GetDefaultFolder(Outlook.OlDefaultFolders.olFolderContacts);
 
-                    if (usePath.Equals(folder.FolderPath.ToString() + "\\;"))
+                    if (usePath.Equals(folder.FolderPath + "\\;"))
                     {
                         Outlook.ContactItem contact = folder.Items.Add(Outlook.OlItemType.olContactItem) as Outlook.ContactItem;
                         contact.BusinessTelephoneNumber = contactNumber;
@@ -227,7 +226,7 @@ namespace WelraTor
 
                     foreach (Outlook.MAPIFolder subFolder in folder.Folders)
                     {
-                        if (subFolder.ShowAsOutlookAB && usePath.Equals(subFolder.FolderPath.ToString() + "\\;"))
+                        if (subFolder.ShowAsOutlookAB && usePath.Equals(subFolder.FolderPath + "\\;"))
                         {
                             Outlook.ContactItem contact = subFolder.Items.Add(Outlook.OlItemType.olContactItem) as Outlook.ContactItem;
                             contact.BusinessTelephoneNumber = contactNumber;
