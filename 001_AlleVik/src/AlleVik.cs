@@ -95,14 +95,12 @@ namespace AlleVik
         /// <param name="_appId"></param>
         private void RefreshToken(string _resource, string _appId)
         {
-            string resource = _resource;
-            string appId = _appId;
             string redirectUri = "https://localhost/api/oauth2crm";
             try
             {
                 // AcquireToken may prompt the user interactively; only AdalException is caught
                 // here, other exceptions reach the caller.
-                AuthenticationResult result = new AuthenticationContext("https://login.windows.net/common", false).AcquireToken(resource, appId, new Uri(redirectUri));
+                AuthenticationResult result = new AuthenticationContext("https://login.windows.net/common", false).AcquireToken(_resource, _appId, new Uri(redirectUri));
                 authInfo.accessToken = result.AccessToken;//保存token
                 // Stored as the UTC clock time of the DateTimeOffset, which matches the UTC
                 // comparison in ShowContact and StoreCallInformation.
@@ -236,7 +234,7 @@ namespace AlleVik
                 // Element 1 is the count of trailing digits to match on; a non-number throws and
                 // returns "" instead of an error code.
                 int phoneNumberBitDigits = int.Parse(input[1].ToString());
-                bool autoCreateContact = (int.Parse(input[2].ToString()) > 0 ? true : false);
+                bool autoCreateContact = int.Parse(input[2].ToString()) > 0;
                 string urlBrowserPath = input[3].ToString();
 
                 //号码默认取L位，不足则全部

@@ -38,8 +38,8 @@ namespace TelveTix
         {
             if (Directory.Exists(path))
             {
-                logPath = path + "";
-                usePath = path + "";
+                logPath = path;
+                usePath = path;
             }
         }
     }

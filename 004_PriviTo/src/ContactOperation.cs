@@ -64,9 +64,7 @@ namespace PriviTo
 					var id = obj["records"][0]["attributes"]["url"].ToString().Substring(length);
 
 					var description = obj["records"][0]["Description"].ToString();
-					var retInfo = id + "&" + description;
-
-					return retInfo;
+					return id + "&" + description;
 				}
 			}
 			catch (WebException ex)

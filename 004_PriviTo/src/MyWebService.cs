@@ -109,7 +109,7 @@ namespace PriviTo
 
                 // ContentLength must be the UTF-8 byte count rather than the character count, or a
                 // non-ASCII body would be cut short or rejected.
-                httpWebRequest.ContentLength = Encoding.UTF8.GetBytes(httpbody).Length;
+                httpWebRequest.ContentLength = bytes.Length;
                 using (Stream stream = httpWebRequest.GetRequestStream())
                 {
                     stream.Write(bytes, 0, bytes.Length);

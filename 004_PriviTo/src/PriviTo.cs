@@ -353,7 +353,7 @@ namespace PriviTo
 			{
 				var contactNumber = input[0].ToString();
 				int maxCompareLength = int.Parse(input[1].ToString());
-				bool createIfNotFound = int.Parse(input[2].ToString()) > 0 ? true : false;
+				bool createIfNotFound = int.Parse(input[2].ToString()) > 0;
 				var browserPath = input[3].ToString();
 				var refreshToken = input[4].ToString();
 
